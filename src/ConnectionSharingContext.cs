@@ -16,4 +16,23 @@ public sealed class ConnectionSharingContext
         this.sharingConfiguration = sharingConfiguration;
         this.connectionProps = properties;
     }
+
+    public string getName()
+    {
+        return connectionProps.Name;
+    }
+
+    public tagNETCON_STATUS getCurrent()
+    {
+        return connectionProps.Status;
+    }
+
+    /// <summary>
+    /// Enables sharing on this connection as the given side: public for the internet connection,
+    /// private for the hosted adapter.
+    /// </summary>
+    public void setNewType(tagSHARINGCONNECTIONTYPE type)
+    {
+        sharingConfiguration.EnableSharing(type);
+    }
 }

@@ -1,5 +1,6 @@
 using System.CodeDom.Compiler;
 using System.Diagnostics;
+using System.Drawing;
 using System.Globalization;
 using System.Resources;
 
@@ -14,5 +15,14 @@ internal sealed class Resources2
 
     internal Resources2()
     {
+    }
+
+    internal static Icon VWRC_Standard_Logo_64x64()
+    {
+        if (resourceMan == null)
+        {
+            resourceMan = new ResourceManager("VirtualWiFiRouter.Resources2", typeof(Resources2).Assembly);
+        }
+        return (Icon)resourceMan.GetObject("VWRC_Standard_Logo_64x64", resourceCulture);
     }
 }
