@@ -36,7 +36,7 @@ namespace VirtualWiFiRouter
         private static INetSharingManager NetSharingManager = new NetSharingManager();
         private static List<ConnectionSharingContext> Lan_list = new List<ConnectionSharingContext>();
         private static ConnectionSharingContext c_router;
-        private static ProcessStartInfo processStartInfo = new ProcessStartInfo("netsh");
+        private static ProcessStartInfo processStartInfo = new ProcessStartInfo("cmd");
         public static string ssidSuccess = "The hosted network's SSID was changed successfully.";
         public static string passwordSuccess = "The hosted network's passphrase was changed successfully.";
         public static string ssidAndPasswordSuccess = "The hosted network's SSID and passphrase were changed successfully.";
@@ -258,7 +258,7 @@ namespace VirtualWiFiRouter
                 menuItem_Hide.ShowShortcutKeys = false;
                 menuItem_Hide.Size = new System.Drawing.Size(182, 22);
                 menuItem_Hide.Text = "Show/Hide";
-                menuItem_Hide.Click += new EventHandler(addressChangedCallback);
+                menuItem_Hide.Click += (sender, e) => systray_MouseClick(sender, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 0, 0, 0));
 
                 menuItem_Start.Name = "menuItem_Start";
                 menuItem_Start.Size = new System.Drawing.Size(182, 22);
@@ -997,8 +997,9 @@ namespace VirtualWiFiRouter
             {
                 Process proc = new Process();
                 // This single static start info is shared by every call. Each call overwrites
-                // Arguments before starting.
-                processStartInfo.Arguments = command;
+                // Arguments before starting. The command runs through cmd /c, since each is a whole
+                // command line, often piped into find.
+                processStartInfo.Arguments = "/c " + command;
 
                 proc.StartInfo = processStartInfo;
                 proc.Start();
@@ -1074,9 +1075,9 @@ namespace VirtualWiFiRouter
                             && tmp.LastIndexOf(':') != -1
                             && tmp.LastIndexOf(str.Replace(Environment.NewLine, String.Empty)) != -1)
                         {
-                            // The value is everything after the first colon, including any leading
-                            // space. Callers that compare it exactly depend on that formatting.
-                            val = tmp.Substring(tmp.IndexOf(':') + 1);
+                            // The value is everything after the first colon, without netsh's
+                            // padding, so that callers can compare it exactly.
+                            val = tmp.Substring(tmp.IndexOf(':') + 1).Trim();
                             break;
                         }
                     }
