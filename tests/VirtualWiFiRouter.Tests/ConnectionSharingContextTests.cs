@@ -15,10 +15,10 @@ namespace VirtualWiFiRouter.Tests
             INetSharingConfiguration configuration = manager.get_INetSharingConfigurationForINetConnection(connection);
             ConnectionSharingContext context = new ConnectionSharingContext(connection, properties, configuration);
 
-            context.setNewType(tagSHARINGCONNECTIONTYPE.ICSSHARINGTYPE_PUBLIC);
+            context.setNewType(tagSHARINGCONNECTIONTYPE.ICSSHARINGTYPE_PRIVATE);
 
             Assert.True(configuration.SharingEnabled);
-            Assert.Equal(tagSHARINGCONNECTIONTYPE.ICSSHARINGTYPE_PUBLIC, configuration.SharingConnectionType);
+            Assert.Equal(tagSHARINGCONNECTIONTYPE.ICSSHARINGTYPE_PRIVATE, configuration.SharingConnectionType);
             Assert.Equal(properties.Name, context.getName());
             Assert.Equal(properties.Status, context.getCurrent());
         }
