@@ -160,12 +160,13 @@ namespace VirtualWiFiRouter
                         break;
 
                     case 6:
-                        // Every 6.x version other than 6.0 is reported as "7". The startup check
-                        // therefore passes for all of them.
+                        // 6.0 is Vista and 6.1 is 7. Every later 6.x version is reported as "8".
                         if (vs.Minor == 0)
                             operatingSystem = "Vista";
-                        else
+                        else if (vs.Minor == 1)
                             operatingSystem = "7";
+                        else
+                            operatingSystem = "8";
                         break;
 
                     default:
@@ -1051,13 +1052,13 @@ namespace VirtualWiFiRouter
                 }
                 else if (mode == NetshField.netshwlanshowdrivers)
                 {
-                    // A colon is added to the label so find matches the "label:" line and not
-                    // other lines that contain the same words.
-                    text = RunCommand("netsh wlan show drivers" + " | find " + "\"" + str + ":" + "\"");
+                    // The label is searched for alone, since netsh pads it before the colon; the
+                    // loop below takes the first line that holds the label and a colon.
+                    text = RunCommand("netsh wlan show drivers" + " | find " + "\"" + str + "\"");
                 }
                 else if (mode == NetshField.Usersecuritykey)
                 {
-                    text = RunCommand("netsh wlan show hosted key" + " | find " + "\"" + str + ":" + "\"");
+                    text = RunCommand("netsh wlan show hosted key" + " | find " + "\"" + str + "\"");
                 }
 
                 // netsh output is split on carriage returns. Each piece is then stripped of any
@@ -1336,13 +1337,13 @@ namespace VirtualWiFiRouter
 
                 foreach (string str in array)
                 {
-                    if (!String.IsNullOrEmpty(str))
+                    if (!String.IsNullOrEmpty(str) && str.LastIndexOf("Mac") != -1)
                     {
                         string tmp = string.Empty;
                         tmp = str.Replace(Environment.NewLine, string.Empty);
-                        // Each matching netsh line holds a client MAC followed by the word "Mac".
-                        // The MAC is the text before that word. If a line contains "-" but not
-                        // "Mac", index is -1 and Substring throws, which the outer catch logs.
+                        // Each client line holds a client MAC followed by the word "Mac"; lines
+                        // without it, such as netsh's separators, are skipped above.
+                        // The MAC is the text before that word.
                         int index = tmp.LastIndexOf("Mac");
                         tmp = tmp.Substring(0, index);
                         // netsh writes MACs with colons while arp -a writes them with dashes, so
