@@ -498,13 +498,13 @@ namespace VirtualWiFiRouter
                 string status = getValueInStatus(NetshField.Status);
                 string settings = getValueInStatus(NetshField.Settings);
                 #region
-                if (status == NetshField.Started.ToString())
+                if (status == description(NetshField.Started))
                 {
                     b_stop = true;
                     b_start = false;
                 }
-                else if (status == NetshField.Notavailable.ToString() ||
-                    status == NetshField.Notstarted.ToString())
+                else if (status == description(NetshField.Notavailable) ||
+                    status == description(NetshField.Notstarted))
                 {
                     b_start = true;
                     b_stop = false;
@@ -620,8 +620,8 @@ namespace VirtualWiFiRouter
                     log.Info("isVirtualUp:" + isV.ToString() + " b_start:" + b_start.ToString() + b_stop.ToString());
                     if (np != null)
                         log.Info("status:" + np.OperationalStatus.ToString());
-                    log.Info(settings + "  " + NetshField.Notconfigured.ToString());
-                    if (settings.LastIndexOf(NetshField.Notconfigured.ToString()) != -1)
+                    log.Info(settings + "  " + description(NetshField.Notconfigured));
+                    if (settings.LastIndexOf(description(NetshField.Notconfigured)) != -1)
                     {
                         displayToolTipMessage("Please configure the router normally.");
                     }
@@ -1451,8 +1451,9 @@ namespace VirtualWiFiRouter
                 string settings = getValueInStatus(NetshField.Settings);
 
                 // If the WLAN service cannot be found or started, the router is treated as
-                // unconfigured, whatever netsh reports.
-                if (settings == NetshField.Notconfigured.ToString() || !isRunning)
+                // unconfigured, whatever netsh reports. netsh writes <Not configured>, so the words
+                // are searched for.
+                if (settings.LastIndexOf(description(NetshField.Notconfigured)) != -1 || !isRunning)
                 {
                     isVWRConfigured = false;
                 }
@@ -1747,8 +1748,8 @@ namespace VirtualWiFiRouter
 
         /// <summary>
         /// Each member names a netsh output label through its Description, or through its name when
-        /// there is none. Started, Notavailable, Notstarted and Notconfigured are compared by their
-        /// ToString() names against parsed values.
+        /// there is none. Started, Notavailable, Notstarted and Notconfigured name netsh values in
+        /// the same way, and are compared through description() against parsed values.
         /// </summary>
         public enum NetshField
         {
@@ -1770,9 +1771,11 @@ namespace VirtualWiFiRouter
             [Description("GetClientsList")]
             GetClientsList,
             Started,
+            [Description("Not available")]
             Notavailable,
+            [Description("Not started")]
             Notstarted,
-            [Description("Notconfigured")]
+            [Description("Not configured")]
             Notconfigured,
             [Description("User security key")]
             Usersecuritykey,
