@@ -571,6 +571,7 @@ namespace VirtualWiFiRouter
                         {
                             log.Warn(" result:false value:" + strStartCMD);
                             displayToolTipMessage("Unable to start wfi router!\n Please try again.");
+                            ToggleButton.IsEnabled = true;
                             Mouse.OverrideCursor = null;
                         }
                     }
@@ -611,6 +612,7 @@ namespace VirtualWiFiRouter
                         {
                             log.Warn(" result:false value:" + strStopCMD);
                             displayToolTipMessage("Unable to stop wfi router!\n Please try again.");
+                            ToggleButton.IsEnabled = true;
                             Mouse.OverrideCursor = null;
                         }
                     }
@@ -636,6 +638,8 @@ namespace VirtualWiFiRouter
             catch (Exception ex)
             {
                 log.Error(" ", ex);
+                ToggleButton.IsEnabled = true;
+                Mouse.OverrideCursor = null;
             }
             log.Info(" ended");
         }
