@@ -694,9 +694,9 @@ namespace VirtualWiFiRouter
                             }
                         }
                         #endregion
-                        // If no hosted adapter was found, np is null and this throws into the
-                        // outer catch.
-                        if (np.OperationalStatus == OperationalStatus.Down)//if wifi is stoped  then start it
+                        // A missing hosted adapter counts as stopped, so the start below tries to
+                        // bring it up.
+                        if (np == null || np.OperationalStatus == OperationalStatus.Down)//if wifi is stoped  then start it
                         {
                             log.Info(" virtual Wfi is currently stopped Irestart it");
                             isVWRConfigured = true;
