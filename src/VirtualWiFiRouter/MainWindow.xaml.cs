@@ -779,28 +779,29 @@ namespace VirtualWiFiRouter
             Boolean isExist = false;
             try
             {
-                ServiceController serviceVirtual = new ServiceController("WlanSvc");
-
-                // Only when the service handle is valid is the service started (if stopped) and
-                // waited on until Running. Any other state still counts as present.
-                if (!serviceVirtual.ServiceHandle.IsInvalid)
+                using (ServiceController serviceVirtual = new ServiceController("WlanSvc"))
                 {
-                    if (serviceVirtual.Status == ServiceControllerStatus.Stopped)
+                    // Only when the service handle is valid is the service started (if stopped) and
+                    // waited on until Running. Any other state still counts as present.
+                    if (!serviceVirtual.ServiceHandle.IsInvalid)
                     {
-                        serviceVirtual.Start();
-                        // WaitForStatus has no timeout here, so this blocks until the service
-                        // reports Running.
-                        serviceVirtual.WaitForStatus(ServiceControllerStatus.Running);
-                        isExist = true;
-                    }
-                    else if (serviceVirtual.Status == ServiceControllerStatus.StartPending ||
-                        serviceVirtual.Status == ServiceControllerStatus.Running)
-                    {
-                        isExist = true;
-                    }
-                    else
-                    {
-                        isExist = true;
+                        if (serviceVirtual.Status == ServiceControllerStatus.Stopped)
+                        {
+                            serviceVirtual.Start();
+                            // WaitForStatus has no timeout here, so this blocks until the service
+                            // reports Running.
+                            serviceVirtual.WaitForStatus(ServiceControllerStatus.Running);
+                            isExist = true;
+                        }
+                        else if (serviceVirtual.Status == ServiceControllerStatus.StartPending ||
+                            serviceVirtual.Status == ServiceControllerStatus.Running)
+                        {
+                            isExist = true;
+                        }
+                        else
+                        {
+                            isExist = true;
+                        }
                     }
                 }
             }
