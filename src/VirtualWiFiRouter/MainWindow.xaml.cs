@@ -32,7 +32,7 @@ namespace VirtualWiFiRouter
         /// The log is written under the machine-wide application data folder, and the same path is
         /// opened by the Logs button.
         /// </summary>
-        private String m_x_path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\VirtualRouterLog.txt";
+        private String m_logPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\VirtualRouterLog.txt";
         private static INetSharingManager NetSharingManager = new NetSharingManager();
         private static List<ConnectionSharingContext> Lan_list = new List<ConnectionSharingContext>();
         private static ConnectionSharingContext c_router;
@@ -78,8 +78,8 @@ namespace VirtualWiFiRouter
             var resourceName = assembly.GetManifestResourceNames().Where(name => name.EndsWith("Log4Net.xml"));
 
             // The log file is deleted on every bind, so each run starts with an empty log.
-            if (File.Exists(m_x_path))
-                File.Delete(m_x_path);
+            if (File.Exists(m_logPath))
+                File.Delete(m_logPath);
 
             if (resourceName.Count() > 0)
             {
@@ -99,8 +99,8 @@ namespace VirtualWiFiRouter
                 }
             }
             // The file path is set after configuring, which redirects the appender named
-            // "FileAppender" to m_x_path.
-            SetLogFileName("FileAppender", m_x_path);
+            // "FileAppender" to m_logPath.
+            SetLogFileName("FileAppender", m_logPath);
         }
 
         int GetOSArchitecture()
@@ -333,12 +333,12 @@ namespace VirtualWiFiRouter
             {
                 foreach (INetConnection NetCon in NetSharingManager.EnumEveryConnection)
                 {
-                    INetConnectionProps inETPrpos = NetSharingManager.get_NetConnectionProps(NetCon);
+                    INetConnectionProps netConnectionProps = NetSharingManager.get_NetConnectionProps(NetCon);
 
-                    if (inETPrpos.DeviceName.ToLower().Contains("microsoft") &&
-                        inETPrpos.DeviceName.ToLower().Contains("hosted"))
+                    if (netConnectionProps.DeviceName.ToLower().Contains("microsoft") &&
+                        netConnectionProps.DeviceName.ToLower().Contains("hosted"))
                     {
-                        c_router = new ConnectionSharingContext(NetCon, inETPrpos, NetSharingManager.get_INetSharingConfigurationForINetConnection(NetCon));
+                        c_router = new ConnectionSharingContext(NetCon, netConnectionProps, NetSharingManager.get_INetSharingConfigurationForINetConnection(NetCon));
 
                         if (!isVirtualUp())
                         {
@@ -820,20 +820,20 @@ namespace VirtualWiFiRouter
                 Lan_list.Clear();
                 foreach (INetConnection NetCon in NetSharingManager.EnumEveryConnection)
                 {
-                    INetConnectionProps inETPrpos = NetSharingManager.get_NetConnectionProps(NetCon);
-                    if (inETPrpos.DeviceName.ToLower().Contains("microsoft") &&
-                        inETPrpos.DeviceName.ToLower().Contains("hosted"))
+                    INetConnectionProps netConnectionProps = NetSharingManager.get_NetConnectionProps(NetCon);
+                    if (netConnectionProps.DeviceName.ToLower().Contains("microsoft") &&
+                        netConnectionProps.DeviceName.ToLower().Contains("hosted"))
                     {
-                        c_router = new ConnectionSharingContext(NetCon, inETPrpos, NetSharingManager.get_INetSharingConfigurationForINetConnection(NetCon));
+                        c_router = new ConnectionSharingContext(NetCon, netConnectionProps, NetSharingManager.get_INetSharingConfigurationForINetConnection(NetCon));
                         if (!isVirtualUp())
                         {
                             NetCon.Connect();
                         }
                     }
-                    else if (isApprovedMediaTypePublic(inETPrpos) && inETPrpos.Status == tagNETCON_STATUS.NCS_CONNECTED)//choose these type devices only
+                    else if (isApprovedMediaTypePublic(netConnectionProps) && netConnectionProps.Status == tagNETCON_STATUS.NCS_CONNECTED)//choose these type devices only
                     {
                         INetSharingConfiguration currentConfiguration = NetSharingManager.get_INetSharingConfigurationForINetConnection(NetCon);
-                        Lan_list.Add(new ConnectionSharingContext(NetCon, inETPrpos, currentConfiguration));//save each one
+                        Lan_list.Add(new ConnectionSharingContext(NetCon, netConnectionProps, currentConfiguration));//save each one
                     }
                 }
             }
@@ -962,18 +962,19 @@ namespace VirtualWiFiRouter
 
         /**
          * This method checks the combobox with LAN devices
-         * @param foo A boolean to check if we refresh the combobox or not
+         * @param refreshComboBox A boolean to check if we refresh the combobox or not
         
          **/
 
-        private ArrayList getLanDevices(Boolean foo)
+        private ArrayList getLanDevices(Boolean refreshComboBox)
         {
-            // The names are always returned. The combo box is refilled only when foo is true.
+            // The names are always returned. The combo box is refilled only when refreshComboBox is
+            // true.
             ArrayList m_list = new ArrayList();
 
             try
             {
-                if (foo)
+                if (refreshComboBox)
                 {
                     ConnectionList.Items.Clear();
                     // "none" is always added first, so real connections start at index 1.
@@ -984,7 +985,7 @@ namespace VirtualWiFiRouter
                 {
                     m_list.Add(temp.getName());
 
-                    if (foo)
+                    if (refreshComboBox)
                         ConnectionList.Items.Add(temp.getName());
                 }
             }
@@ -1214,12 +1215,12 @@ namespace VirtualWiFiRouter
                 log.Info(" enter");
                 foreach (INetConnection NetCon in NetSharingManager.EnumEveryConnection)
                 {
-                    INetConnectionProps inETPrpos = NetSharingManager.get_NetConnectionProps(NetCon);
+                    INetConnectionProps netConnectionProps = NetSharingManager.get_NetConnectionProps(NetCon);
 
                     // The hosted adapter is identified by a device name containing both
                     // "microsoft" and "hosted", in any case.
-                    if (inETPrpos.DeviceName.ToLower().Contains("microsoft") &&
-                        inETPrpos.DeviceName.ToLower().Contains("hosted"))
+                    if (netConnectionProps.DeviceName.ToLower().Contains("microsoft") &&
+                        netConnectionProps.DeviceName.ToLower().Contains("hosted"))
                     {
                         NetCon.Connect();
                         ret = true;
@@ -1243,12 +1244,12 @@ namespace VirtualWiFiRouter
             {
                 foreach (INetConnection NetCon in NetSharingManager.EnumEveryConnection)
                 {
-                    INetConnectionProps inETPrpos = NetSharingManager.get_NetConnectionProps(NetCon);
+                    INetConnectionProps netConnectionProps = NetSharingManager.get_NetConnectionProps(NetCon);
 
-                    if (inETPrpos.DeviceName.ToLower().Contains("microsoft") &&
-                        inETPrpos.DeviceName.ToLower().Contains("hosted"))
+                    if (netConnectionProps.DeviceName.ToLower().Contains("microsoft") &&
+                        netConnectionProps.DeviceName.ToLower().Contains("hosted"))
                     {
-                        c_router = new ConnectionSharingContext(NetCon, inETPrpos, NetSharingManager.get_INetSharingConfigurationForINetConnection(NetCon));
+                        c_router = new ConnectionSharingContext(NetCon, netConnectionProps, NetSharingManager.get_INetSharingConfigurationForINetConnection(NetCon));
 
                         // Connect is called only when no hosted wireless interface is present.
                         if (isVirtualUp())
@@ -1355,24 +1356,24 @@ namespace VirtualWiFiRouter
                         // the colons are swapped to let find match the arp line.
                         tmp = tmp.Replace(':', '-');
 
-                        string returnCommand1 = "arp -a | find " + "\"" + tmp;
-                        string s = RunCommand(returnCommand1);
+                        string arpCommand = "arp -a | find " + "\"" + tmp;
+                        string s = RunCommand(arpCommand);
 
                         // find prints this text when nothing matches. Removing it leaves an empty
                         // string, so no ping is tried for that MAC.
                         s = s.Replace("No match found for the specified search criteria.", string.Empty);
 
                         char[] trimChars1 = { '\r' };
-                        string[] array1 = s.Split(trimChars1);
+                        string[] arpLines = s.Split(trimChars1);
 
-                        foreach (string str1 in array1)
+                        foreach (string arpLine in arpLines)
                         {
-                            if (!String.IsNullOrEmpty(str1))
+                            if (!String.IsNullOrEmpty(arpLine))
                             {
                                 // In an arp -a line the IP address comes before the MAC, so
                                 // everything left of the MAC is taken as the address.
-                                string tmp1 = str1.Substring(0, str1.LastIndexOf(tmp));
-                                tmp1 = tmp1.Replace(Environment.NewLine, string.Empty);
+                                string ipAddress = arpLine.Substring(0, arpLine.LastIndexOf(tmp));
+                                ipAddress = ipAddress.Replace(Environment.NewLine, string.Empty);
 
                                 Ping pingSender = new Ping();
 
@@ -1389,16 +1390,16 @@ namespace VirtualWiFiRouter
                                     // payload, are listed. A client that blocks ping is counted by
                                     // netsh but never shown, which is what the retry below checks
                                     // for.
-                                    PingReply reply = pingSender.Send(tmp1, timeout, buffer, options);
+                                    PingReply reply = pingSender.Send(ipAddress, timeout, buffer, options);
 
                                     if (reply.Status == IPStatus.Success)
                                     {
                                         // The host name comes from a DNS lookup of the IP. A
                                         // failed lookup throws into the empty catch, so the entry
                                         // is skipped rather than shown without a name.
-                                        IPHostEntry hostEntry = Dns.GetHostEntry(tmp1);
+                                        IPHostEntry hostEntry = Dns.GetHostEntry(ipAddress);
 
-                                        varListViewItems.Add(new DeviceEntry(hostEntry.HostName, tmp1));
+                                        varListViewItems.Add(new DeviceEntry(hostEntry.HostName, ipAddress));
                                     }
                                 }
                                 catch (Exception)
@@ -1601,8 +1602,8 @@ namespace VirtualWiFiRouter
             {                
                 // The log opens in its associated program only if the file exists. Errors are
                 // ignored.
-                if (File.Exists(m_x_path))
-                    System.Diagnostics.Process.Start(m_x_path);
+                if (File.Exists(m_logPath))
+                    System.Diagnostics.Process.Start(m_logPath);
             }
             catch (Exception)
             {
@@ -1630,8 +1631,8 @@ namespace VirtualWiFiRouter
                 // is deleted.
                 LogManager.Shutdown();
 
-                if (File.Exists(m_x_path))
-                    File.Delete(m_x_path);
+                if (File.Exists(m_logPath))
+                    File.Delete(m_logPath);
                 
                 // The logger is fetched again because Shutdown closed the appenders the old one
                 // wrote to.
