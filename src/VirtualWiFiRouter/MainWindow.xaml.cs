@@ -1054,7 +1054,7 @@ namespace VirtualWiFiRouter
                 {
                     // The label is quoted so that find treats multi-word labels such as "SSID
                     // name" as one search string.
-                    text = RunCommand1("\"" + str + "\"");
+                    text = FindInHostedNetworkStatus("\"" + str + "\"");
                 }
                 else if (mode == NetshField.netshwlanshowdrivers)
                 {
@@ -1117,7 +1117,7 @@ namespace VirtualWiFiRouter
             return val;
         }
 
-        private static string RunCommand1(string command)
+        private static string FindInHostedNetworkStatus(string command)
         {
             string s = String.Empty;
             try
