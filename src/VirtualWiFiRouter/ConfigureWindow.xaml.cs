@@ -110,7 +110,6 @@ namespace VirtualWiFiRouter
         /// </summary>
         private bool configureWindowInputOK()
         {
-            bool result = true;
             if (String.IsNullOrEmpty(SsidTextBox.Text))
             {
                 MessageBox.Show("SSID name is empty.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -134,7 +133,7 @@ namespace VirtualWiFiRouter
                 MessageBox.Show("SSID and password must not contain double quotes.", "Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return false;
             }
-            return result;
+            return true;
         }
 
         private void Button_MouseDown(object sender, RoutedEventArgs e)

@@ -88,8 +88,6 @@ namespace VirtualWiFiRouter
 
                 try
                 {
-                    long size = configStream.Length;
-
                     log4net.Config.XmlConfigurator.Configure(configStream);
                 }
                 finally
