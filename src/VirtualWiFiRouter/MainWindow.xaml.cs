@@ -199,12 +199,12 @@ namespace VirtualWiFiRouter
                 bindlog();
                 log.Info("App start");
 
-                string driver = GetOperationSystem();
-                log.Info("OS1: " + driver);
+                string operatingSystem = GetOperationSystem();
+                log.Info("OS1: " + operatingSystem);
                 // Only names containing "Windows 7" or "Windows 8" pass. Every other result,
                 // including an empty one, ends the process before the window is built.
-                if (driver.LastIndexOf("Windows 7") == -1
-                    && driver.LastIndexOf("Windows 8") == -1)
+                if (operatingSystem.LastIndexOf("Windows 7") == -1
+                    && operatingSystem.LastIndexOf("Windows 8") == -1)
                 {
                     MessageBox.Show("This software works only with Windows 7/8!", "Virtual WiFi Router");
                     log.Error("This software works only with Windows 7/8!");
@@ -364,7 +364,7 @@ namespace VirtualWiFiRouter
 
                 // Clears the wait cursor on every path, whether or not a hosted adapter was found.
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal,
-                            new System.Windows.Threading.DispatcherOperationCallback(show_progress), null);
+                            new System.Windows.Threading.DispatcherOperationCallback(hide_progress), null);
             }
             catch (Exception ex)
             {
@@ -580,7 +580,7 @@ namespace VirtualWiFiRouter
                     // Sharing is turned off across all connections before the network is stopped,
                     // so no connection is left marked as shared.
                     Refresh();
-                    disable();
+                    disableSharing();
                     ToggleButton.IsEnabled = false;
                     string strStopCMD = RunCommand("netsh wlan stop hostednetwork");
                     log.Info(" command stop result" + strStopCMD);
@@ -845,16 +845,17 @@ namespace VirtualWiFiRouter
         {
             Boolean ret = false;
 
-            // Refresh rebuilds Lan_list and c_router, and disable() clears existing sharing. Both
-            // must happen before the loop assigns the new sharing types.
+            // Refresh rebuilds Lan_list and c_router, and disableSharing() clears existing sharing.
+            // Both must happen before the loop assigns the new sharing types.
             Refresh();
-            disable();
+            disableSharing();
             try
             {
                 foreach (ConnectionSharingContext mc in Lan_list)
                 {
                     // Index 0 of the list is "none", which matches no connection name. Choosing it
-                    // shares nothing, since disable() already cleared sharing on every connection.
+                    // shares nothing, since disableSharing() already cleared sharing on every
+                    // connection.
                     if (mc.getName() == ConnectionList.Items[ConnectionList.SelectedIndex].ToString())
                     {
                         // The selected internet connection becomes the public side and the hosted
@@ -876,7 +877,7 @@ namespace VirtualWiFiRouter
             return ret;
         }
 
-        private void disable()
+        private void disableSharing()
         {
             try
             {
@@ -1679,7 +1680,7 @@ namespace VirtualWiFiRouter
             // btnStart_Click.
             RunCommand("netsh wlan stop hostednetwork");
             Refresh();
-            disable();
+            disableSharing();
             return null;
         }
 
@@ -1712,7 +1713,7 @@ namespace VirtualWiFiRouter
         /// <summary>
         /// static because it touches only the global cursor.
         /// </summary>
-        private static object show_progress(object state)
+        private static object hide_progress(object state)
         {
             Mouse.OverrideCursor = null;
             return null;
